@@ -423,7 +423,8 @@ public static class SugarExtensions
     /// </summary>
     public static int InsertOrUpdate<T>(this SqlSugarClient db, T entity) where T : class, new()
     {
-        return db.Insertable(entity).ExecuteCommand();
+        var rows = db.Updateable(entity).ExecuteCommand();
+        return rows > 0 ? rows : db.Insertable(entity).ExecuteCommand();
     }
 
     /// <summary>
