@@ -61,7 +61,7 @@ public abstract class SugarBuilder<T>(SqlSugarClient db) where T : class
             case LambdaExpression lambda:
                 return Sql(lambda.Body);
             case not null when !ReadsRow(expression):
-                return Parameter(Expression.Lambda(expression).Compile().DynamicInvoke());
+                return Parameter(Evaluate(expression));
             case MemberExpression { Expression: ParameterExpression } member:
                 return Column(member.Member.Name);
             case UnaryExpression { NodeType: ExpressionType.Convert } unary:
@@ -95,8 +95,9 @@ public abstract class SugarBuilder<T>(SqlSugarClient db) where T : class
         _ => null
     };
 
-    private static bool IsNull(Expression expression) =>
-        !ReadsRow(expression) && Expression.Lambda(expression).Compile().DynamicInvoke() == null;
+    private static bool IsNull(Expression expression) => !ReadsRow(expression) && Evaluate(expression) == null;
+
+    private static object? Evaluate(Expression expression) => Expression.Lambda(expression).Compile().DynamicInvoke();
 
     private static bool ReadsRow(Expression expression)
     {
