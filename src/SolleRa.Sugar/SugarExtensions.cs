@@ -13,9 +13,9 @@ public static class SugarExtensions
     {
         var builder = new SqlConnectionStringBuilder
         {
-            DataSource = string.IsNullOrWhiteSpace(config.InstanceName)
+            DataSource = (string.IsNullOrWhiteSpace(config.InstanceName)
                 ? config.Host
-                : $"{config.Host}\\{config.InstanceName}",
+                : $"{config.Host}\\{config.InstanceName}") + (config.Port > 0 ? $",{config.Port}" : ""),
             InitialCatalog = config.Database,
             Pooling = config.Pooling,
             MinPoolSize = config.MinPoolSize,
@@ -230,7 +230,7 @@ public static class SugarExtensions
     /// </summary>
     public static string GetOdbcConnectionString(this SqlSugarConfig sugar)
     {
-        return $"Driver={{ODBC Driver 17 for SQL Server}};Server={sugar.Host};Database={sugar.Database};Uid={sugar.Username};Pwd={sugar.Password};";
+        return $"Driver={{ODBC Driver 17 for SQL Server}};Server={sugar.Host}{(sugar.Port > 0 ? $",{sugar.Port}" : "")};Database={sugar.Database};Uid={sugar.Username};Pwd={sugar.Password};";
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ public static class SugarExtensions
     public static string GetFirebirdConnectionString(this SqlSugarConfig sugar)
     {
         return
-            $"User={sugar.Username};Password={sugar.Password};Database={sugar.Database};DataSource={sugar.Host};Port={sugar.Port};";
+            $"User={sugar.Username};Password={sugar.Password};Database={sugar.Database};DataSource={sugar.Host};" + (sugar.Port > 0 ? $"Port={sugar.Port};" : "");
     }
 
     /// <summary>

@@ -34,6 +34,9 @@ public class SqlSugarConfigTests
         var instance = ConnectionString(new SqlSugarConfig { Host = "db", InstanceName = "SQLEXPRESS" });
         Assert.Contains(@"Data Source=db\SQLEXPRESS;Initial Catalog=winmdb;", instance);
         Assert.Contains("User ID=sa;Password=YOUR_PASSWORD", instance);
+        Assert.Contains(@"Data Source=db\SQLEXPRESS,1434;", ConnectionString(new SqlSugarConfig { Host = "db", InstanceName = "SQLEXPRESS", Port = 1434 }));
+        Assert.Contains("Server=db,1434;", ConnectionString(new SqlSugarConfig { DbType = DbType.Odbc, Host = "db", Port = 1434 }));
+        Assert.EndsWith("DataSource=db;", new SqlSugarConfig { Host = "db" }.GetFirebirdConnectionString());
         var integrated = ConnectionString(new SqlSugarConfig { IntegratedSecurity = true });
         Assert.Contains("Integrated Security=True", integrated);
         Assert.DoesNotContain("User ID", integrated);
